@@ -39,8 +39,9 @@ namespace UpdateHost
                 while (!string.IsNullOrEmpty(reader.ReadLine())) { }
                 string path = Uri.UnescapeDataString(new Uri(new Uri("http://host"), target).AbsolutePath);
                 string file = Path.Combine(folder, path.TrimStart('/'));
-                byte[] body = File.Exists(file) ? File.ReadAllBytes(file) : new byte[0];
-                string status = File.Exists(file) ? "200 OK" : "404 Not Found";
+                bool found = File.Exists(file);
+                byte[] body = found ? File.ReadAllBytes(file) : new byte[0];
+                string status = found ? "200 OK" : "404 Not Found";
                 byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
                 stream.Write(head, 0, head.Length);
                 stream.Write(body, 0, body.Length);

@@ -17,6 +17,12 @@ public class MainformTests
     static readonly List<string> Boxes = new List<string>();
     static readonly BlockingCollection<Action> Ui = new BlockingCollection<Action>();
     static bool keptOpen;
+    const string Local = "x264gui=\"0:1:0\" x264_codecs=\"1:0\"";
+
+    static string Remote(string gui, string codec, string force)
+    {
+        return "x264gui=\"" + gui + "\" x264_codecs=\"" + codec + "\" force=\"" + force + "\"";
+    }
 
     static MainformTests()
     {
@@ -109,7 +115,7 @@ public class MainformTests
     [InlineData("0:1:0", "1:0", "false", "There are no updates available.")]
     public void CheckAtStartSaysWhatIsNew(string gui, string codec, string force, string expected)
     {
-        Prepare("x264gui=\"0:1:0\" x264_codecs=\"1:0\"", "x264gui=\"" + gui + "\" x264_codecs=\"" + codec + "\" force=\"" + force + "\"");
+        Prepare(Local, Remote(gui, codec, force));
         Dictionary<string, Control> form = Run();
         bool none = expected == "There are no updates available.";
         Assert.Equal(expected, form["updatesAvail"].Text);
@@ -120,9 +126,9 @@ public class MainformTests
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
-    public void CheckAtStartWarnsWithoutEitherVersionsFile(bool onHost)
+    public void CheckAtStartWarnsWithoutEitherVersionsFile(bool localMissing)
     {
-        Prepare(onHost ? null : "x264gui=\"0:1:0\" x264_codecs=\"1:0\"", onHost ? "x264gui=\"0:2:0\" x264_codecs=\"2:0\" force=\"false\"" : null);
+        Prepare(localMissing ? null : Local, localMissing ? Remote("0:2:0", "2:0", "false") : null);
         Run(Answer(DialogResult.OK));
         Assert.Equal(new[] { "Warning" }, Boxes);
     }
@@ -130,7 +136,7 @@ public class MainformTests
     [Fact]
     public void StartUpdateInstallsBothArchivesAndRecordsTheVersions()
     {
-        Prepare("x264gui=\"0:1:0\" x264_codecs=\"1:0\"", "x264gui=\"0:2:1\" x264_codecs=\"2:3\" force=\"false\"");
+        Prepare(Local, Remote("0:2:1", "2:3", "false"));
         Dictionary<string, Control> form = Run(Click("startUpdateButton"), Completed);
         Assert.Equal("new x264Gui", File.ReadAllText("gui.txt"));
         Assert.Equal("new x264_codecs", File.ReadAllText(Path.Combine("codec", "codec.txt")));
@@ -145,7 +151,7 @@ public class MainformTests
     [InlineData(DialogResult.OK)]
     public void ForceUpdateAsksFirst(DialogResult answer)
     {
-        Prepare("x264gui=\"0:1:0\" x264_codecs=\"1:0\"", "x264gui=\"0:1:0\" x264_codecs=\"1:0\" force=\"false\"");
+        Prepare(Local, Remote("0:1:0", "1:0", "false"));
         Run(Click("startUpdateButton"), Answer(answer), f => answer == DialogResult.Cancel || Completed(f));
         Assert.Equal(new[] { "No updates available" }, Boxes);
         Assert.Equal(answer == DialogResult.OK, File.Exists("gui.txt"));
@@ -157,7 +163,7 @@ public class MainformTests
     [InlineData(DialogResult.OK)]
     public void ExitAsksWhileAnUpdateRuns(DialogResult answer)
     {
-        Prepare("x264gui=\"0:1:0\" x264_codecs=\"1:0\"", "x264gui=\"0:2:0\" x264_codecs=\"2:0\" force=\"false\"");
+        Prepare(Local, Remote("0:2:0", "2:0", "false"));
         if (answer == DialogResult.None)
             Run(Click("closeApp"));
         else
