@@ -212,7 +212,7 @@ namespace updater_x264gui
                     if (remoteGUI.Substring(remoteSep, 1) == ":")
                     {
                         remote_main_guiV = int.Parse(remoteGUI.Substring(0, remoteSep));
-                        remote_sec_guiV = int.Parse(remoteGUI.Substring(remoteSep + 1, 1));
+                        remote_sec_guiV = int.Parse(remoteGUI.Substring(remoteSep + 1).Split(':')[0]);
                         break;
                     }
                 }
@@ -231,7 +231,7 @@ namespace updater_x264gui
                     if (localGUI.Substring(localSep, 1) == ":")
                     {
                         local_main_guiV = int.Parse(localGUI.Substring(0, localSep));
-                        local_sec_guiV = int.Parse(localGUI.Substring(localSep + 1, 1));
+                        local_sec_guiV = int.Parse(localGUI.Substring(localSep + 1).Split(':')[0]);
                         break;
                     }
                 }
@@ -249,7 +249,7 @@ namespace updater_x264gui
 
                 if (codecRev > localCodecRev)
                     updatesCodec = true;
-                else if (codecVer > localCodecVer)
+                else if (codecRev == localCodecRev && codecVer > localCodecVer)
                     updatesCodec = true;
                 else
                     updatesCodec = false;
@@ -258,11 +258,11 @@ namespace updater_x264gui
                 {
                     updatesGui = true;
                 }
-                else if (remote_sec_guiV > local_sec_guiV)
+                else if (remote_main_guiV == local_main_guiV && remote_sec_guiV > local_sec_guiV)
                 {
                     updatesGui = true;
                 }
-                else if (remote_rel_guiV > local_rel_guiV)
+                else if (remote_main_guiV == local_main_guiV && remote_sec_guiV == local_sec_guiV && remote_rel_guiV > local_rel_guiV)
                 {
                     updatesGui = true;
                 }

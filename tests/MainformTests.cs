@@ -110,6 +110,7 @@ public class MainformTests
     [Theory]
     [InlineData("0:2:0", "2:0", "false", "There are new updates available (GUI v0.2.0 and codec rev 2 v0).")]
     [InlineData("0:1:3", "1:0", "false", "There is a new GUI version available ( 0.1.3 ).")]
+    [InlineData("0:10:0", "1:0", "false", "There is a new GUI version available ( 0.10.0 ).")]
     [InlineData("0:1:0", "1:4", "false", "There is a new codec revision available ( 1 v4).")]
     [InlineData("0:1:0", "1:0", "true", "There is a new GUI version available ( 0.1.0 ).")]
     [InlineData("0:1:0", "1:0", "false", "There are no updates available.")]
@@ -136,12 +137,12 @@ public class MainformTests
     [Fact]
     public void StartUpdateInstallsBothArchivesAndRecordsTheVersions()
     {
-        Prepare(Local, Remote("0:2:1", "2:3", "false"));
+        Prepare(Local, Remote("0:12:1", "2:3", "false"));
         Dictionary<string, Control> form = Run(Click("startUpdateButton"), Completed);
         Assert.Equal("new x264Gui", File.ReadAllText("gui.txt"));
         Assert.Equal("new x264_codecs", File.ReadAllText(Path.Combine("codec", "codec.txt")));
         Assert.False(Directory.Exists("temp"));
-        Assert.Contains("<local x264gui=\"0:2:1\" x264_codecs=\"2:3\" />", File.ReadAllText("versions.xml"));
+        Assert.Contains("<local x264gui=\"0:12:1\" x264_codecs=\"2:3\" />", File.ReadAllText("versions.xml"));
         Assert.True(form["startUpdateButton"].Enabled);
         Assert.Empty(Boxes);
     }
