@@ -72,6 +72,9 @@ namespace updater_x264gui
         }
         private void downloadNext(object sender, AsyncCompletedEventArgs e)
         {
+            ((WebClient)sender).Dispose();
+            if (downloadFailed(e))
+                return;
             startDate = DateTime.Now;
             workStatus.Text = "Downloading file 2 of 2...";
             WebClient webClient = new WebClient();
@@ -82,6 +85,9 @@ namespace updater_x264gui
 
         private void downloadCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            ((WebClient)sender).Dispose();
+            if (downloadFailed(e))
+                return;
             workStatus.Text = "Extracting the archives...";
             Decompress(); //Extraem zips
             workStatus.Text = "Extraction complete!";
@@ -91,6 +97,17 @@ namespace updater_x264gui
             workProgress = false;
             saveVersions();
             updatesAvail.Text = "Update completed!";
+        }
+
+        private bool downloadFailed(AsyncCompletedEventArgs e)
+        {
+            if (e.Error == null)
+                return false;
+            workStatus.Text = "";
+            startUpdateButton.Enabled = true;
+            workProgress = false;
+            MessageBox.Show(e.Error.Message, "Warning", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            return true;
         }
 
         //Progress get

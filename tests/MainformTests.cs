@@ -148,6 +148,20 @@ public class MainformTests
     }
 
     [Theory]
+    [InlineData("x264Gui.zip")]
+    [InlineData("x264_codecs.zip")]
+    public void StartUpdateStopsWhenADownloadFails(string missing)
+    {
+        Prepare(Local, Remote("0:2:1", "2:3", "false"));
+        File.Delete(Path.Combine(Updates, missing));
+        Dictionary<string, Control> form = Run(Click("startUpdateButton"), Answer(DialogResult.OK));
+        Assert.Equal(new[] { "Warning" }, Boxes);
+        Assert.False(File.Exists("gui.txt"));
+        Assert.Contains("<local " + Local + " />", File.ReadAllText("versions.xml"));
+        Assert.True(form["startUpdateButton"].Enabled);
+    }
+
+    [Theory]
     [InlineData(DialogResult.Cancel)]
     [InlineData(DialogResult.OK)]
     public void ForceUpdateAsksFirst(DialogResult answer)
