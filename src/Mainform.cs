@@ -15,7 +15,7 @@ namespace updater_x264gui
         int i = 0;
         bool updatesGui, updatesCodec;
         string[] url = { "http://updates.example/programs/x264Gui_updates/x264Gui.zip", "http://updates.example/programs/x264Gui_updates/x264_codecs.zip" };
-        string[] dst_path = { "temp\\x264Gui.zip", "temp\\x264_codecs.zip" };
+        string[] dst_path = { Path.Combine(Application.StartupPath, "temp\\x264Gui.zip"), Path.Combine(Application.StartupPath, "temp\\x264_codecs.zip") };
         bool workProgress;
         string newGuiV = "", newCodecV = "";
 
@@ -192,7 +192,7 @@ namespace updater_x264gui
 
                 string localGUI, localCodec;
                 XmlDocument xDoc = new XmlDocument();
-                xDoc.Load("versions.xml");
+                xDoc.Load(Path.Combine(Application.StartupPath, "versions.xml"));
 
                 XmlNodeList nodes2 = xDoc.SelectNodes("root/local");
                 localGUI = nodes2.Item(0).Attributes["x264gui"].Value;
