@@ -19,8 +19,8 @@ namespace updater_x264gui
         bool workProgress;
         string newGuiV = "", newCodecV = "";
 
-        string newPath = Path.Combine(Application.StartupPath, "temp");
-        string newPath2 = Path.Combine(Application.StartupPath, "codec");
+        string tempPath = Path.Combine(Application.StartupPath, "temp");
+        string codecPath = Path.Combine(Application.StartupPath, "codec");
 
         private DateTime startDate = DateTime.Now;
 
@@ -37,8 +37,8 @@ namespace updater_x264gui
 
         private void startUpdate(object sender, EventArgs e)
         {
-            Directory.CreateDirectory(newPath);
-            Directory.CreateDirectory(newPath2);
+            Directory.CreateDirectory(tempPath);
+            Directory.CreateDirectory(codecPath);
 
             if (!updatesGui && !updatesCodec)
             {
@@ -91,7 +91,7 @@ namespace updater_x264gui
             workStatus.Text = "Extracting the archives...";
             Decompress(); //Extraem zips
             workStatus.Text = "Extraction complete!";
-            Directory.Delete(newPath, true); //Eliminem la carpeta temp amb tot el seu interior
+            Directory.Delete(tempPath, true); //Eliminem la carpeta temp amb tot el seu interior
             progressFile.Text = "";
             startUpdateButton.Enabled = true;
             workProgress = false;
@@ -151,7 +151,7 @@ namespace updater_x264gui
             {
                 foreach (ZipEntry e in zip1)
                 {
-                    e.Extract(Application.StartupPath + "\\codec", ExtractExistingFileAction.OverwriteSilently);
+                    e.Extract(codecPath, ExtractExistingFileAction.OverwriteSilently);
                 }
             }
         }
