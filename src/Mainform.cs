@@ -117,24 +117,24 @@ namespace updater_x264gui
 
             if ((DateTime.Now - startDate).TotalSeconds >= 1)
             {
-                double bytesDownloaded = (e.BytesReceived / 1024) / (long)(DateTime.Now - startDate).TotalSeconds;
-                double remainingTime = (e.TotalBytesToReceive - e.BytesReceived) / 1024 / bytesDownloaded;
+                double kbPerSecond = (e.BytesReceived / 1024) / (long)(DateTime.Now - startDate).TotalSeconds;
+                double remainingTime = (e.TotalBytesToReceive - e.BytesReceived) / 1024 / kbPerSecond;
                 string remainingTimeText = string.Empty;
                 if (remainingTime > 3600)
                 {
-                    remainingTimeText += "" + ((int)remainingTime / 3600).ToString("n0") + " hours, ";
+                    remainingTimeText += ((int)remainingTime / 3600).ToString("n0") + " hours, ";
                     remainingTime %= 3600;
                 }
 
 
                 if (remainingTime > 60)
                 {
-                    remainingTimeText += "" + ((int)remainingTime / 60).ToString("n0") + " minutes, ";
+                    remainingTimeText += ((int)remainingTime / 60).ToString("n0") + " minutes, ";
                     remainingTime %= 60;
                 }
 
-                remainingTimeText += "" + ((int)remainingTime).ToString("n0") + " seconds remaining";
-                progressFile.Text = (e.BytesReceived / 1024).ToString("n0") + " kbytes received of " + (e.TotalBytesToReceive / 1024).ToString("n0") + ": " + e.ProgressPercentage.ToString() + "% at " + bytesDownloaded.ToString("n0") + "kb/s - " + remainingTimeText;
+                remainingTimeText += ((int)remainingTime).ToString("n0") + " seconds remaining";
+                progressFile.Text = (e.BytesReceived / 1024).ToString("n0") + " kbytes received of " + (e.TotalBytesToReceive / 1024).ToString("n0") + ": " + e.ProgressPercentage.ToString() + "% at " + kbPerSecond.ToString("n0") + "kb/s - " + remainingTimeText;
             }
         }
 
