@@ -325,7 +325,6 @@ namespace updater_x264gui
                 XmlElement root = xDoc.CreateElement("", "root", "");
                 xDoc.AppendChild(root); ///Creamos el elemento root
 
-                XmlNode testNode = xDoc.SelectSingleNode("root");
                 XmlNode versionNode = xDoc.CreateNode(XmlNodeType.Element, "local", null);
                 XmlAttribute guiV = xDoc.CreateAttribute("x264gui");
                 guiV.Value = newGuiV;
@@ -333,7 +332,7 @@ namespace updater_x264gui
                 codecV.Value = newCodecV;
                 versionNode.Attributes.Append(guiV);
                 versionNode.Attributes.Append(codecV);
-                testNode.AppendChild(versionNode);
+                root.AppendChild(versionNode);
 
                 xDoc.Save(Application.StartupPath + "/versions.xml");
             }
